@@ -15,7 +15,7 @@ namespace BrimeRo.License
 {
     public class LicenseForm : Form
     {
-        public static string serverURI = "http://www.license-server.example/WebService.asmx";
+        public static string serverURI = Environment.GetEnvironmentVariable("LICENSE_SERVER_URI") ?? "http://www.license-server.example/WebService.asmx";
         public static string EmailAccount = string.Empty;
         public static string LicenseKey = string.Empty;
         public static long ExpireTime = 0;
