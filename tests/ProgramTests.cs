@@ -5,8 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace BrimeRo.License.Tests
 {
     public class ProgramTests
