@@ -9,9 +9,6 @@ namespace BrimeRo.License.Tests
 {
     public class ProgramTests
     {
-        static readonly string programFilterApi = Path.Combine(ProgramRun.ProgramFolder, "FilterAPI.Dll");
-        static readonly string platformFilterApi = Path.Combine(ProgramRun.ProgramFolder, Environment.Is64BitProcess ? "x64" : "win32", "FilterAPI.Dll");
-
         [Fact]
         public void NoArgument_WarnsHowToObtainALicense()
         {
@@ -42,6 +39,8 @@ namespace BrimeRo.License.Tests
         [Fact]
         public void EveryStart_CopiesThePlatformFilesBesideTheExe()
         {
+            string programFilterApi = Path.Combine(ProgramRun.ProgramFolder, "FilterAPI.Dll");
+            string platformFilterApi = Path.Combine(ProgramRun.ProgramFolder, Environment.Is64BitProcess ? "x64" : "win32", "FilterAPI.Dll");
             File.Delete(programFilterApi);
 
             new ProgramRun().Start(new[] { "guid" });
