@@ -1,6 +1,7 @@
 // The client of the license web service (WebService.asmx), in the form a service reference gives, with only what is called.
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 
 namespace BrimeRo.License.ServiceReference1
 {
@@ -20,7 +21,18 @@ namespace BrimeRo.License.ServiceReference1
 
         public bool ActivateTrialLicense(string appInfo, out string license, out string lastError)
         {
-            return base.Channel.ActivateTrialLicense(appInfo, out license, out lastError);
+            // Called on the UI thread: Mono's HTTP client can post its completion to that blocked thread's
+            // SynchronizationContext and wait until the timeout, so the call runs without one.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                return base.Channel.ActivateTrialLicense(appInfo, out license, out lastError);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
     }
 }
