@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Security.Principal;
 using System.ServiceModel;
-using System.Runtime.CompilerServices;
-using System.Runtime.ExceptionServices;
 
 namespace BrimeRo.License
 {

@@ -8,8 +8,6 @@ using System.Reflection;
 using System.Security.Principal;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
-using System.Runtime.CompilerServices;
-using System.Runtime.ExceptionServices;
 
 namespace BrimeRo.License
 {
